@@ -138,11 +138,13 @@ namespace SolleRel
         }
         /// <summary>
         /// Any PROCESSOR_ARCHITECTURE value containing "64" is reported as "amd64". Everything else
-        /// is "x86".
+        /// is "x86". A 32-bit process on 64-bit Windows reads PROCESSOR_ARCHITEW6432 instead, which
+        /// holds the system's architecture.
         /// </summary>
         public string GetOSArchitecture()
         {
-            string pa = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
+            string pa = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")
+                ?? Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             if (pa.Contains("64"))
             {
                 return "amd64";

@@ -14,7 +14,7 @@ public class VerdictTests
     static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
 
     static (int ExitCode, string Output) Run(string arch, string version, string name, string edition,
-        bool server, bool core, int language)
+        bool server, bool core, int language, string? wow64Arch = null)
     {
         DirectoryInfo temp = Directory.CreateTempSubdirectory("sollerel");
         try
@@ -43,6 +43,8 @@ public class VerdictTests
             start.Environment["WINDOWS_SERVER"] = server ? "1" : "0";
             start.Environment["WINDOWS_UI_LANGUAGE"] = language.ToString();
             start.Environment["PROCESSOR_ARCHITECTURE"] = arch;
+            if (wow64Arch != null)
+                start.Environment["PROCESSOR_ARCHITEW6432"] = wow64Arch;
             start.Environment["SystemRoot"] = systemRoot;
 
             using Process process = Process.Start(start)!;
@@ -104,6 +106,16 @@ public class VerdictTests
         foreach (string line in verdict)
             Assert.Contains("\n" + line + "\n", output);
         Assert.Equal(verdict.Length > 1, output.Contains("совместима"));
+    }
+
+    [Fact]
+    public void Main_TakesTheSystemsArchitectureIn32BitProcesses()
+    {
+        (int code, string output) = Run("x86", "10.0.19045", "Windows 10 Pro", "Professional", false, false, Russian,
+            "AMD64");
+
+        Assert.Equal(2, code);
+        Assert.Contains("\nArchitecture: amd64\n", output);
     }
 
     [Fact]
