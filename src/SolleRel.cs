@@ -67,7 +67,7 @@ namespace SolleRel
                         oS = "95";
                         break;
                     case 10:
-                        if (vs.Revision.ToString() == "2222A")
+                        if (vs.Build == 2222)
                             oS = "98SE";
                         else
                             oS = "98";
