@@ -126,13 +126,13 @@ namespace SolleRel
             return oS;
         }
         /// <summary>
-        /// Only a service pack string that is a plain integer is returned. Anything else, including
-        /// an empty string, gives 0.
+        /// Returns the number of a service pack string such as "Service Pack 1". Anything else,
+        /// including an empty string, gives 0.
         /// </summary>
         public int GetServicePack()
         {
             OperatingSystem os = Environment.OSVersion;
-            if (!int.TryParse(os.ServicePack, out int n))
+            if (!int.TryParse(os.ServicePack.Replace("Service Pack ", ""), out int n))
                 n = 0;
             return n;
         }
