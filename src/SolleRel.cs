@@ -39,7 +39,7 @@ namespace SolleRel
         /// Treats a system whose Windows directory has no explorer.exe as Server Core. The check is
         /// only meaningful when IsWindowsServer is true, and Main only uses it in that case.
         /// </summary>
-        public bool IsWinsowsServerCore()
+        public bool IsWindowsServerCore()
         {
             // Reads the process copy of SystemRoot, so a value overridden by the parent process
             // changes the result.
@@ -192,7 +192,7 @@ namespace SolleRel
 
             bool isServer = something.IsWindowsServer();
 
-            bool isServerCore = something.IsWinsowsServerCore();
+            bool isServerCore = something.IsWindowsServerCore();
 
             string osEdition = osInfo2.Edition;
 
@@ -437,7 +437,7 @@ namespace SolleRel
 
             bool isServer = something.IsWindowsServer();
 
-            bool isServerCore = something.IsWinsowsServerCore();
+            bool isServerCore = something.IsWindowsServerCore();
 
             string osEdition = osInfo2.Edition;
 
@@ -476,7 +476,7 @@ namespace SolleRel
 
             bool isServer = something.IsWindowsServer();
 
-            bool isServerCore = something.IsWinsowsServerCore();
+            bool isServerCore = something.IsWindowsServerCore();
 
             string osEdition = osInfo2.Edition;
 
