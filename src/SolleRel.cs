@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace SolleRel
 {
-    class OsInfo1
+    class OsInfo
     {
         /// <summary>
         /// Flag value that IsOS treats as "any server edition", so one call covers every server
@@ -23,7 +23,7 @@ namespace SolleRel
         /// </summary>
         [DllImport("kernel32", CharSet = CharSet.Auto)]
         static extern UInt16 GetSystemDefaultUILanguage();
-        public OsInfo1()
+        public OsInfo()
         {
         }
 
@@ -182,19 +182,19 @@ namespace SolleRel
         {
             // Architecture is checked first, so a non-amd64 system returns 0 before version,
             // server, edition or language matter.
-            OsInfo1 something = new OsInfo1();
+            OsInfo something = new OsInfo();
 
-            OsInfo2 osInfo2 = new OsInfo2();
+            OsProductInfo osProductInfo = new OsProductInfo();
 
             string osInfoStr = something.GetOSInfo();
 
-            string osCodeName = osInfo2.Name;
+            string osCodeName = osProductInfo.Name;
 
             bool isServer = something.IsWindowsServer();
 
             bool isServerCore = something.IsWindowsServerCore();
 
-            string osEdition = osInfo2.Edition;
+            string osEdition = osProductInfo.Edition;
 
             string osArch = something.GetOSArchitecture();
 
@@ -408,7 +408,7 @@ namespace SolleRel
             }
             else
             {
-                // An unsupported version name is reported with the name from OsInfo2, not the
+                // An unsupported version name is reported with the name from OsProductInfo, not the
                 // short name that drove the decision.
                 resultEng = "\nOS Version Name: " + osCodeName + "\nis Incompatible with Updates.\n\n";
                 resultEng += Create_CurrentOSConfig();
@@ -429,17 +429,17 @@ namespace SolleRel
         /// </summary>
         static string Create_CurrentOSConfig()
         {
-            OsInfo1 something = new OsInfo1();
+            OsInfo something = new OsInfo();
 
-            OsInfo2 osInfo2 = new OsInfo2();
+            OsProductInfo osProductInfo = new OsProductInfo();
 
-            string osCodeName = osInfo2.Name;
+            string osCodeName = osProductInfo.Name;
 
             bool isServer = something.IsWindowsServer();
 
             bool isServerCore = something.IsWindowsServerCore();
 
-            string osEdition = osInfo2.Edition;
+            string osEdition = osProductInfo.Edition;
 
             string osArch = something.GetOSArchitecture();
 
@@ -468,17 +468,17 @@ namespace SolleRel
         /// </summary>
         static string Create_CurrentOSConfigRus()
         {
-            OsInfo1 something = new OsInfo1();
+            OsInfo something = new OsInfo();
 
-            OsInfo2 osInfo2 = new OsInfo2();
+            OsProductInfo osProductInfo = new OsProductInfo();
 
-            string osCodeName = osInfo2.Name;
+            string osCodeName = osProductInfo.Name;
 
             bool isServer = something.IsWindowsServer();
 
             bool isServerCore = something.IsWindowsServerCore();
 
-            string osEdition = osInfo2.Edition;
+            string osEdition = osProductInfo.Edition;
 
             string osArch = something.GetOSArchitecture();
 

@@ -2,7 +2,7 @@ using Microsoft.Win32;
 
 namespace SolleRel
 {
-    class OsInfo2
+    class OsProductInfo
     {
         /// <summary>
         /// Registry key where Windows keeps the product name and edition of the running system.
@@ -11,7 +11,7 @@ namespace SolleRel
 
         /// <summary>
         /// Returns the product name, such as "Windows 7 Home Premium" or "Windows Server 2012 R2
-        /// Standard". Main only prints it; the version checks use OsInfo1.GetOSInfo.
+        /// Standard". Main only prints it; the version checks use OsInfo.GetOSInfo.
         /// </summary>
         public string Name
         {
