@@ -182,23 +182,23 @@ namespace SolleRel
         {
             // Architecture is checked first, so a non-amd64 system returns 0 before version,
             // server, edition or language matter.
-            OsInfo something = new OsInfo();
+            OsInfo osInfo = new OsInfo();
 
             OsProductInfo osProductInfo = new OsProductInfo();
 
-            string osInfoStr = something.GetOSInfo();
+            string osInfoStr = osInfo.GetOSInfo();
 
             string osCodeName = osProductInfo.Name;
 
-            bool isServer = something.IsWindowsServer();
+            bool isServer = osInfo.IsWindowsServer();
 
-            bool isServerCore = something.IsWindowsServerCore();
+            bool isServerCore = osInfo.IsWindowsServerCore();
 
             string osEdition = osProductInfo.Edition;
 
-            string osArch = something.GetOSArchitecture();
+            string osArch = osInfo.GetOSArchitecture();
 
-            string osLanguage = something.GetAndCheckWindowsLanguage();
+            string osLanguage = osInfo.GetAndCheckWindowsLanguage();
 
             string resultEng = "";
             string resultRus = "";
@@ -429,21 +429,21 @@ namespace SolleRel
         /// </summary>
         static string Create_CurrentOSConfig()
         {
-            OsInfo something = new OsInfo();
+            OsInfo osInfo = new OsInfo();
 
             OsProductInfo osProductInfo = new OsProductInfo();
 
             string osCodeName = osProductInfo.Name;
 
-            bool isServer = something.IsWindowsServer();
+            bool isServer = osInfo.IsWindowsServer();
 
-            bool isServerCore = something.IsWindowsServerCore();
+            bool isServerCore = osInfo.IsWindowsServerCore();
 
             string osEdition = osProductInfo.Edition;
 
-            string osArch = something.GetOSArchitecture();
+            string osArch = osInfo.GetOSArchitecture();
 
-            string osLanguage = something.GetAndCheckWindowsLanguage();
+            string osLanguage = osInfo.GetAndCheckWindowsLanguage();
 
             string osSettings = "";
 
@@ -468,21 +468,21 @@ namespace SolleRel
         /// </summary>
         static string Create_CurrentOSConfigRus()
         {
-            OsInfo something = new OsInfo();
+            OsInfo osInfo = new OsInfo();
 
             OsProductInfo osProductInfo = new OsProductInfo();
 
             string osCodeName = osProductInfo.Name;
 
-            bool isServer = something.IsWindowsServer();
+            bool isServer = osInfo.IsWindowsServer();
 
-            bool isServerCore = something.IsWindowsServerCore();
+            bool isServerCore = osInfo.IsWindowsServerCore();
 
             string osEdition = osProductInfo.Edition;
 
-            string osArch = something.GetOSArchitecture();
+            string osArch = osInfo.GetOSArchitecture();
 
-            string osLanguage = something.GetAndCheckWindowsLanguage();
+            string osLanguage = osInfo.GetAndCheckWindowsLanguage();
 
             string osSettings = "";
 
