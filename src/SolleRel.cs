@@ -58,22 +58,22 @@ namespace SolleRel
         {
             OperatingSystem os = Environment.OSVersion;
             Version vs = os.Version;
-            string oS = "";
+            string osName = "";
             if (os.Platform == PlatformID.Win32Windows)
             {
                 switch (vs.Minor)
                 {
                     case 0:
-                        oS = "95";
+                        osName = "95";
                         break;
                     case 10:
                         if (vs.Build == 2222)
-                            oS = "98SE";
+                            osName = "98SE";
                         else
-                            oS = "98";
+                            osName = "98";
                         break;
                     case 90:
-                        oS = "Me";
+                        osName = "Me";
                         break;
                     default:
                         break;
@@ -84,46 +84,46 @@ namespace SolleRel
                 switch (vs.Major)
                 {
                     case 3:
-                        oS = "NT 3.51";
+                        osName = "NT 3.51";
                         break;
                     case 4:
-                        oS = "NT 4.0";
+                        osName = "NT 4.0";
                         break;
                     case 5:
                         if (vs.Minor == 0)
-                            oS = "2000";
+                            osName = "2000";
                         else if (vs.Minor == 1)
-                            oS = "XP";
+                            osName = "XP";
                         else if (vs.Minor == 2)
-                            oS = "2003";
+                            osName = "2003";
                         else
-                            oS = "";
+                            osName = "";
                         break;
                     case 6:
                         if (vs.Minor == 0)
-                            oS = "Vista";
+                            osName = "Vista";
                         else if (vs.Minor == 1)
-                            oS = "7";
+                            osName = "7";
                         else if (vs.Minor == 2)
-                            oS = "8";
+                            osName = "8";
                         else if (vs.Minor == 3)
-                            oS = "8.1";
+                            osName = "8.1";
                         else
-                            oS = "";
+                            osName = "";
                         break;
                     // Windows 10 and 11 both report major version 10, so the build number decides
                     // between them. Build 22000 and higher is reported as "11".
                     case 10:
                         if (Environment.OSVersion.Version.Build >= 22000)
-                            oS = "11";
+                            osName = "11";
                         else
-                            oS = "10";
+                            osName = "10";
                         break;
                     default:
                         break;
                 }
             }
-            return oS;
+            return osName;
         }
         /// <summary>
         /// Returns the number of a service pack string such as "Service Pack 1". Anything else,
