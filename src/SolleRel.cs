@@ -114,7 +114,7 @@ namespace SolleRel
                     // Windows 10 and 11 both report major version 10, so the build number decides
                     // between them. Build 22000 and higher is reported as "11".
                     case 10:
-                        if (Environment.OSVersion.Version.Build >= 22000)
+                        if (vs.Build >= 22000)
                             osName = "11";
                         else
                             osName = "10";
