@@ -23,9 +23,6 @@ namespace SolleRel
         /// </summary>
         [DllImport("kernel32", CharSet = CharSet.Auto)]
         static extern UInt16 GetSystemDefaultUILanguage();
-        public OsInfo()
-        {
-        }
 
         /// <summary>
         /// Returns true for any server edition, whether full GUI or Server Core.
